@@ -5,132 +5,89 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine.AI;
 
-namespace UnityEngine
+namespace UnityEngine;
+
+public static class Engine
 {
-    public static class Engine
+    public static readonly List<GameObject> Objects = new List<GameObject>();
+
+    private static readonly HashSet<MonoBehaviour> started = new HashSet<MonoBehaviour>();
+    private static List<(MonoBehaviour owner, IEnumerator routine, float wakeTime)> coroutines = new List<(MonoBehaviour, IEnumerator, float)>();
+    private static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
+    public static void Frame(float deltaTime)
     {
-        public static readonly List<GameObject> Objects = new List<GameObject>();
+        Time.deltaTime = deltaTime;
+        Time.time += deltaTime;
 
-        private static readonly HashSet<MonoBehaviour> started = new HashSet<MonoBehaviour>();
-        private static List<(MonoBehaviour owner, IEnumerator routine, float wakeTime)> coroutines = new List<(MonoBehaviour, IEnumerator, float)>();
-        private static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
-
-        public static void Frame(float deltaTime)
+        var behaviours = Live<MonoBehaviour>();
+        foreach (var behaviour in behaviours.Where(started.Add))
         {
-            Time.deltaTime = deltaTime;
-            Time.time += deltaTime;
-
-            var behaviours = Live<MonoBehaviour>();
-            foreach (var behaviour in behaviours)
-            {
-                if (started.Add(behaviour))
-                {
-                    Send(behaviour, "Start");
-                }
-            }
-
-            Touch();
-
-            var waiting = coroutines;
-            coroutines = new List<(MonoBehaviour, IEnumerator, float)>();
-            foreach (var (owner, routine, wakeTime) in waiting)
-            {
-                if (!IsLive(owner)) continue;
-                if (Time.time < wakeTime)
-                {
-                    coroutines.Add((owner, routine, wakeTime));
-                }
-                else
-                {
-                    Resume(owner, routine);
-                }
-            }
-
-            foreach (var behaviour in behaviours)
-            {
-                if (IsLive(behaviour))
-                {
-                    Send(behaviour, "Update");
-                }
-            }
-
-            foreach (var agent in Live<NavMeshAgent>())
-            {
-                agent.Move(deltaTime);
-            }
+            Send(behaviour, "Start");
         }
 
-        public static void SetField(object target, string name, object value)
+        // Triggers: enter when two colliders start touching, exit when they stop.
+        var colliders = Live<Collider>();
+        var now = colliders.SelectMany((a, i) => colliders.Skip(i + 1)
+            .Where(b => Vector3.Distance(a.transform.position, b.transform.position) < a.radius + b.radius)
+            .Select(b => (a, b))).ToHashSet();
+        foreach (var pair in now.Except(touching))
         {
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+            SendBoth(pair, "OnTriggerEnter");
+        }
+        foreach (var pair in touching.Except(now).Where(pair => IsLive(pair.Item1) && IsLive(pair.Item2)))
+        {
+            SendBoth(pair, "OnTriggerExit");
+        }
+        touching = now;
+
+        // Coroutines: each one whose wait is over runs to its next yield.
+        var waiting = coroutines.Where(coroutine => IsLive(coroutine.owner)).ToList();
+        coroutines = waiting.Where(coroutine => Time.time < coroutine.wakeTime).ToList();
+        foreach (var (owner, routine, _) in waiting.Except(coroutines))
+        {
+            Resume(owner, routine);
         }
 
-        // Runs the coroutine to its next yield, then keeps it until the frame it waits for.
-        internal static void Resume(MonoBehaviour owner, IEnumerator routine)
+        foreach (var behaviour in behaviours.Where(IsLive))
         {
-            if (routine.MoveNext())
-            {
-                float wait = routine.Current is WaitForSeconds delay ? delay.seconds : 0f;
-                coroutines.Add((owner, routine, Time.time + wait));
-            }
+            Send(behaviour, "Update");
         }
 
-        // Sends OnTriggerEnter / OnTriggerExit to both objects when two colliders start or stop touching.
-        private static void Touch()
+        foreach (var agent in Live<NavMeshAgent>())
         {
-            var colliders = Live<Collider>();
-            var now = new HashSet<(Collider, Collider)>();
-            for (int i = 0; i < colliders.Count; i++)
-            {
-                for (int j = i + 1; j < colliders.Count; j++)
-                {
-                    var (a, b) = (colliders[i], colliders[j]);
-                    if (Vector3.Distance(a.transform.position, b.transform.position) < a.radius + b.radius)
-                    {
-                        now.Add((a, b));
-                        if (!touching.Contains((a, b)))
-                        {
-                            SendBoth(a, b, "OnTriggerEnter");
-                        }
-                    }
-                }
-            }
-            foreach (var (a, b) in touching)
-            {
-                if (!now.Contains((a, b)) && IsLive(a) && IsLive(b))
-                {
-                    SendBoth(a, b, "OnTriggerExit");
-                }
-            }
-            touching = now;
-        }
-
-        private static void SendBoth(Collider a, Collider b, string message)
-        {
-            foreach (var behaviour in a.gameObject.components.OfType<MonoBehaviour>().ToList())
-            {
-                Send(behaviour, message, b);
-            }
-            foreach (var behaviour in b.gameObject.components.OfType<MonoBehaviour>().ToList())
-            {
-                Send(behaviour, message, a);
-            }
-        }
-
-        private static void Send(MonoBehaviour behaviour, string message, params object[] arguments)
-        {
-            var method = behaviour.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            method?.Invoke(behaviour, BindingFlags.DoNotWrapExceptions, null, arguments, null);
-        }
-
-        private static List<T> Live<T>()
-        {
-            return Objects.Where(obj => obj.activeSelf).SelectMany(obj => obj.components.OfType<T>()).ToList();
-        }
-
-        private static bool IsLive(Component component)
-        {
-            return component.gameObject.activeSelf && Objects.Contains(component.gameObject);
+            agent.Move(deltaTime);
         }
     }
+
+    public static void SetField(object target, string name, object value) =>
+        target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+
+    // Runs the coroutine to its next yield, then keeps it until the time it waits for.
+    internal static void Resume(MonoBehaviour owner, IEnumerator routine)
+    {
+        if (routine.MoveNext())
+        {
+            coroutines.Add((owner, routine, Time.time + (routine.Current is WaitForSeconds wait ? wait.seconds : 0f)));
+        }
+    }
+
+    private static void SendBoth((Collider, Collider) pair, string message)
+    {
+        foreach (var (self, other) in new[] { pair, (pair.Item2, pair.Item1) })
+        {
+            foreach (var behaviour in self.gameObject.components.OfType<MonoBehaviour>().ToList())
+            {
+                Send(behaviour, message, other);
+            }
+        }
+    }
+
+    private static void Send(MonoBehaviour behaviour, string message, params object[] arguments) =>
+        behaviour.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+            ?.Invoke(behaviour, BindingFlags.DoNotWrapExceptions, null, arguments, null);
+
+    private static List<T> Live<T>() => Objects.Where(obj => obj.activeSelf).SelectMany(obj => obj.components.OfType<T>()).ToList();
+
+    private static bool IsLive(Component component) => component.gameObject.activeSelf && Objects.Contains(component.gameObject);
 }
