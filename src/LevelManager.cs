@@ -92,7 +92,7 @@ public class LevelManager : MonoBehaviour
         float randomY = Random.Range(minY, maxY);
 
         Vector3 maskPos = new Vector3(randomX * offset, 2f, randomY * offset) -
-        new Vector3(gridSize.x * offset / 2f - offset / 2f, 0f, gridSize.y * offset / 2f - offset / 2f);
+        new Vector3(gridSize.x * offset / 2f, 0f, gridSize.y * offset / 2f);
 
         mask.transform.position = maskPos;
     }
