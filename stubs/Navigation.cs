@@ -1,4 +1,4 @@
-// Stand-in for Unity's navigation: the agent walks straight to its destination, and no nav mesh is baked.
+// Stand-in for the Unity engine's navigation: an agent walks straight to its destination, and no nav mesh is baked.
 using System.Linq;
 using UnityEngine;
 
