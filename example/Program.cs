@@ -19,7 +19,7 @@ Debug.Log($"The camera sees up to {Camera.main.ViewportToWorldPoint(new Vector3(
 for (int frame = 1; frame <= 400; frame++)
 {
     Engine.Frame(0.1f);
-    foreach (var enemy in Engine.Objects.Where(obj => obj.activeSelf && obj.tag is "Enemy" or "Boss" && spawned.Add(obj)).ToList())
+    foreach (var enemy in Scene.Tagged("Enemy").Concat(Scene.Tagged("Boss")).Where(spawned.Add))
     {
         Debug.Log($"[{Time.time:F1} s] {enemy.tag} enters at {enemy.transform.position}");
     }
@@ -42,7 +42,7 @@ for (int frame = 1; frame <= 400; frame++)
     }
 }
 
-Debug.Log("Tiles laid: " + string.Join(", ", Scene.Elements.Append("Death").Select(tag => $"{tag} {Engine.Objects.Count(obj => obj.activeSelf && obj.tag == tag)}")));
+Debug.Log("Tiles laid: " + string.Join(", ", Scene.Elements.Append("Death").Select(tag => $"{tag} {Scene.Tagged(tag).Length}")));
 Debug.Log("Masks lay at: " + string.Join(", ", masks.Select(mask => $"{mask.tag} {mask.transform.position}")));
 Debug.Log($"Enemies spawned, the boss among them: {spawned.Count}, left: {spawned.Count(Engine.Objects.Contains)}");
 Debug.Log($"Player health: {player.GetComponent<PlayerController>().health}");
@@ -83,6 +83,8 @@ public static class Scene
         }
         return level;
     }
+
+    public static GameObject[] Tagged(string tag) => Engine.Objects.Where(obj => obj.activeSelf && obj.tag == tag).ToArray();
 
     public static GameObject Prefab(string tag)
     {

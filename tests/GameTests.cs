@@ -27,8 +27,6 @@ public class GameTests
         }
     }
 
-    private static GameObject[] Tagged(string tag) => Engine.Objects.Where(obj => obj.activeSelf && obj.tag == tag).ToArray();
-
     private static EnemyController Spawn(float x = 10f) =>
         Object.Instantiate(Scene.Enemy("Enemy"), new Vector3(x, 0f, 0f), Quaternion.identity).GetComponent<EnemyController>();
 
@@ -40,14 +38,14 @@ public class GameTests
 
         foreach (var (element, right, up) in new[] { ("Fire", 1, 1), ("Water", 1, -1), ("Rock", -1, 1), ("Lightning", -1, -1) })
         {
-            Assert.Equal(4, Tagged(element).Length);
-            Assert.All(Tagged(element), tile => Assert.True(tile.transform.parent == level.transform && tile.transform.position.x * right > 0f && tile.transform.position.z * up > 0f));
+            Assert.Equal(4, Scene.Tagged(element).Length);
+            Assert.All(Scene.Tagged(element), tile => Assert.True(tile.transform.parent == level.transform && tile.transform.position.x * right > 0f && tile.transform.position.z * up > 0f));
             var mask = GameObject.FindGameObjectWithTag(element.ToLower() + "Mask").transform.position;
             Assert.True(mask.x * right is >= 0f and <= 20f && mask.z * up is >= 0f and <= 20f);
         }
         Assert.Equal(16, level.GetComponent<NavMeshSurface>().bakedTiles.Length);
         Assert.Equal("(0.0, 0.0, 45.0) (14.0, 1.0, 5.0), (0.0, 0.0, -45.0) (14.0, 1.0, 5.0), (45.0, 0.0, 0.0) (5.0, 1.0, 4.0), (-45.0, 0.0, 0.0) (5.0, 1.0, 4.0)",
-            string.Join(", ", Tagged("Death").Select(tile => $"{tile.transform.position} {tile.transform.localScale}")));
+            string.Join(", ", Scene.Tagged("Death").Select(tile => $"{tile.transform.position} {tile.transform.localScale}")));
     }
 
     [Fact]
@@ -64,17 +62,17 @@ public class GameTests
     public void EnemyComesAfterTheCooldownOutsideTheView()
     {
         Run(49);
-        Assert.Empty(Tagged("Enemy"));
+        Assert.Empty(Scene.Tagged("Enemy"));
         Run(3);
-        var position = Assert.Single(Tagged("Enemy")).transform.position;
+        var position = Assert.Single(Scene.Tagged("Enemy")).transform.position;
         // The view reaches 20.5 to each side and 11.5 up and down; enemies come 20 beyond it, less a frame's walk.
         Assert.True(System.Math.Abs(position.x) >= 40f || System.Math.Abs(position.z) >= 31f);
         Run(40);
-        Assert.Single(Tagged("Enemy"));
+        Assert.Single(Scene.Tagged("Enemy"));
 
         Engine.SetField(level, "enemyPrefabs", new GameObject[0]);
         Run(60);
-        Assert.Single(Tagged("Enemy"));
+        Assert.Single(Scene.Tagged("Enemy"));
     }
 
     [Fact]
@@ -88,11 +86,11 @@ public class GameTests
                 mask.SetActive(mask == left);
             }
             Run(1);
-            Assert.Empty(Tagged("Boss"));
+            Assert.Empty(Scene.Tagged("Boss"));
         }
         masks[3].SetActive(false);
         Run(10);
-        Assert.Single(Tagged("Boss"));
+        Assert.Single(Scene.Tagged("Boss"));
     }
 
     [Fact]
