@@ -24,6 +24,7 @@ public class EnemyController : MonoBehaviour
     // Components for flash
     private SpriteRenderer spriteRenderer;
     private Material material;
+    private Color originalColor;
     private static readonly int FlashAmount = Shader.PropertyToID("_FlashAmount");
     private static readonly int FlashColor = Shader.PropertyToID("_FlashColor");
     public float health = 100f;
@@ -49,6 +50,7 @@ public class EnemyController : MonoBehaviour
         {
             // Get the shader's Graphic material property
             material = spriteRenderer.material;
+            originalColor = spriteRenderer.color;
             // Shader must have "_FlashAmount" and "_FlashColor" properties
             if (material.HasProperty("_FlashColor"))
             {
@@ -194,7 +196,6 @@ public class EnemyController : MonoBehaviour
         else
         {
             // Simple color override if no special shader
-            Color originalColor = spriteRenderer.color;
             spriteRenderer.color = hitFlashColor;
             yield return new WaitForSeconds(hitFlashDuration);
             spriteRenderer.color = originalColor;

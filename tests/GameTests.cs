@@ -129,6 +129,7 @@ public class GameTests
         Assert.Equal(70f, enemy.health);
         Assert.Equal(flashShader ? 1f : 0f, sprite.material.GetFloat(Shader.PropertyToID("_FlashAmount")));
         Assert.Equal(flashShader ? Color.red : Color.white, sprite.color);
+        enemy.TakeDamage(30f);
         Run(3);
         Assert.Equal(0f, sprite.material.GetFloat(Shader.PropertyToID("_FlashAmount")));
         Assert.Equal(Color.red, sprite.color);
