@@ -106,7 +106,7 @@ public class LevelManager : MonoBehaviour
                 nextSpawnTime = Time.time + spawnCooldown;
             }
         }
-        if(fireMask.gameObject.activeSelf == false && waterMask.gameObject.activeSelf == false && rockMask.gameObject.activeSelf == false && lightningMask.gameObject.activeSelf == false && bossSpawned == false){
+        if(fireMask.activeSelf == false && waterMask.activeSelf == false && rockMask.activeSelf == false && lightningMask.activeSelf == false && bossSpawned == false){
             Instantiate(bossPrefab, bossPrefab.transform.position, bossPrefab.transform.rotation);
             bossSpawned = true;
         }

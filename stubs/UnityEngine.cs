@@ -33,7 +33,6 @@ public class GameObject : Object
     public readonly Transform transform = new Transform();
     public string tag = "Untagged";
     public bool activeSelf { get; private set; } = true;
-    public GameObject gameObject => this;
 
     public GameObject() => Engine.Objects.Add(this);
 
