@@ -119,7 +119,7 @@ public class LevelManager : MonoBehaviour
 
         // Generate a random position outside the camera's viewport
         Vector3 spawnPosition = GetRandomPositionOutsideViewport();
-        GameObject spawnedEnemy = Instantiate(enemyPrefabs[Random.Range(0, enemyPrefabs.Length)], spawnPosition, Quaternion.identity);
+        Instantiate(enemyPrefabs[Random.Range(0, enemyPrefabs.Length)], spawnPosition, Quaternion.identity);
     }
 
     Vector3 GetRandomPositionOutsideViewport()
