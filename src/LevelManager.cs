@@ -41,17 +41,17 @@ public class LevelManager : MonoBehaviour
 
         nextSpawnTime = Time.time + spawnCooldown;
 
-        GameObject newDeathTile = Instantiate(deathPrefab, new Vector3(0f,0f,(gridSize.y * offset)/2f+25f), deathPrefab.transform.rotation);
-        newDeathTile.transform.localScale = new Vector3(gridSize.x+10f,1f,5f);
+        GameObject topDeathTile = Instantiate(deathPrefab, new Vector3(0f,0f,(gridSize.y * offset)/2f+25f), deathPrefab.transform.rotation);
+        topDeathTile.transform.localScale = new Vector3(gridSize.x+10f,1f,5f);
 
-        GameObject newDeathTile2 = Instantiate(deathPrefab, new Vector3(0f,0f,-(gridSize.y * offset)/2f-25f), deathPrefab.transform.rotation);
-        newDeathTile2.transform.localScale = new Vector3(gridSize.x+10f,1f,5f);
+        GameObject bottomDeathTile = Instantiate(deathPrefab, new Vector3(0f,0f,-(gridSize.y * offset)/2f-25f), deathPrefab.transform.rotation);
+        bottomDeathTile.transform.localScale = new Vector3(gridSize.x+10f,1f,5f);
         
-        GameObject newDeathTile3 = Instantiate(deathPrefab, new Vector3((gridSize.x * offset)/2f+25f,0f,0f), deathPrefab.transform.rotation);
-        newDeathTile3.transform.localScale = new Vector3(5f,1f,gridSize.y);
+        GameObject rightDeathTile = Instantiate(deathPrefab, new Vector3((gridSize.x * offset)/2f+25f,0f,0f), deathPrefab.transform.rotation);
+        rightDeathTile.transform.localScale = new Vector3(5f,1f,gridSize.y);
         
-        GameObject newDeathTile4 = Instantiate(deathPrefab, new Vector3(-(gridSize.x * offset)/2f-25f,0f,0f), deathPrefab.transform.rotation);
-        newDeathTile4.transform.localScale = new Vector3(5f,1f ,gridSize.y);
+        GameObject leftDeathTile = Instantiate(deathPrefab, new Vector3(-(gridSize.x * offset)/2f-25f,0f,0f), deathPrefab.transform.rotation);
+        leftDeathTile.transform.localScale = new Vector3(5f,1f ,gridSize.y);
 
         for(int x = 0; x < gridSize.x; x++){
             for(int y = 0; y < gridSize.y; y++){
